@@ -1,0 +1,205 @@
+using System;
+using System.Security;
+using System.Runtime;
+using System.Runtime.InteropServices;
+using RENLAVO;
+
+namespace StreamSample
+{
+    class Program
+    {
+        private static IDD_ModulatorDevice ModulatorDevice;
+        static void Main(string[] args)
+        {
+            try
+            {
+                ModulatorDevice = GetModulatorDevice(0);
+                int Sensor1 = 0;
+                int Sensor2 = 0;
+                ModulatorDevice.ReadTemperature(out Sensor1, out Sensor2);
+                // Sensors report in 1/256 degree; adding 128 before dividing rounds to the nearest
+                // degree, so 6500 gives 25.
+                Console.WriteLine(" Temperature Front = {0}° FPGA = {1}°", (Sensor1 + 128) / 256, (Sensor2 + 128) / 256);
+                string command = (args.Length > 0) ? args[0].ToLowerInvariant() : null;
+                string Parameter1 = (args.Length > 1) ? args[1] : null;
+                string Parameter2 = (args.Length > 2) ? args[2] : null;
+                string Parameter3 = (args.Length > 3) ? args[3] : null;
+                string Parameter4 = (args.Length > 4) ? args[4] : null;
+                // With no command only the temperatures are shown; an unknown command prints the
+                // usage. "file" is listed in the usage but has no dispatch branch, so it falls
+                // through to the usage text.
+                if (command != null)
+                {
+                    if (command == "rng")
+                        RNGStream(Parameter1, Parameter2, Parameter3);
+                    else if (command == "sat")
+                        SATStream(Parameter1, Parameter2, Parameter3);
+                    else
+                    {
+                        Console.WriteLine("rng <i> <QAMxx> [<runtime>]: stream channel <i> with random TS payload");
+                        Console.WriteLine("sat <i> <QAMxx> <tune parameters>: stream channel <i> from sat");
+                        Console.WriteLine("    tune parameters: <frequeny>;<symbolrate>;<polarisation>");
+                        Console.WriteLine("         frequeny: transponder frequency in MHz>");
+                        Console.WriteLine("         symbolrate: transponder symbolrate in kSymbols/s>");
+                        Console.WriteLine("         symbolrate: transponder polarisation H or V");
+                        Console.WriteLine("file <i> <QAMxx> <file> <bitrate>: stream channel <i> from file");
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("ERROR: {0}", e.Message);
+            }
+        }
+
+        static void RNGStream(string c, string Parameter1, string Parameter2)
+        {
+            uint ChannelNum = 1;
+            if (c != null) ChannelNum = UInt32.Parse(c);
+            // Channels are numbered 1 to 10 on the command line and passed on 0-based;
+            // out-of-range values return silently here, unlike ParseChannelNum, which throws.
+            if ((ChannelNum < 1) || (ChannelNum > 10)) return;
+            int RunTime = 0;
+            if (Parameter2 != null) RunTime = Int32.Parse(Parameter2);
+            ModulatorChannel Channel = new ModulatorChannel(ChannelNum - 1, ModulatorDevice);
+            uint Modulation = 0;
+            // An unknown or missing modulation string keeps 0 (QAM16) instead of failing.
+            if (Parameter1 != null)
+                switch (Parameter1)
+                {
+                    case "QAM16": Modulation = 0; break;
+                    case "QAM32": Modulation = 1; break;
+                    case "QAM64": Modulation = 2; break;
+                    case "QAM128": Modulation = 3; break;
+                    case "QAM256": Modulation = 4; break;
+                }
+            Channel.RNGStream(Modulation, RunTime);
+        }
+
+        static void SATStream(string c, string Parameter1, string Parameter2)
+        {
+            uint ChannelNum = 1;
+            // Throws on a missing or non-numeric channel as well as outside 1 to 10, so the
+            // initial value of 1 is never used.
+            ParseChannelNum(c, out ChannelNum);
+			ModulatorChannel Channel = new ModulatorChannel(ChannelNum - 1, ModulatorDevice);
+            uint Modulation = 0;
+            ParseModulation(Parameter1, out Modulation);
+            int Frequency, Symbolrate, Polarisation;
+            ParseSatParameters(Parameter2, out Frequency, out Symbolrate, out Polarisation);
+            IDD_Receiver Receiver = GetReceiver();
+            Channel.SatStream(Modulation, Receiver, Frequency, Symbolrate, Polarisation);
+        }
+
+        private static void ParseChannelNum(string c, out uint ChannelNum)
+        {
+            ChannelNum = UInt32.Parse(c);
+            if ((ChannelNum < 1) || (ChannelNum > 10))
+            {
+                throw new Exception(" Invalid channel : " + c);
+            }
+        }
+
+        private static void ParseModulation(string m, out uint Modulation)
+        {
+            Modulation = 0;
+            switch (m)
+            {
+                case "QAM16": Modulation = 0; break;
+                case "QAM32": Modulation = 1; break;
+                case "QAM64": Modulation = 2; break;
+                case "QAM128": Modulation = 3; break;
+                case "QAM256": Modulation = 4; break;
+                default:
+                    throw new Exception(" Invalid modulation : " + m);
+            }
+        }
+
+        static void ParseSatParameters(string Parameter,
+            out int Frequency, out int Symbolrate, out int Polarisation)
+        {
+            Frequency = 0;
+            Symbolrate = 0;
+            // Polarisation defaults to 1 (H) when only frequency and symbol rate are given.
+            Polarisation = 1;
+            // Throws NullReferenceException when the tune argument is absent; Main reports it as
+            // an error.
+            string[] tuningp = Parameter.Split(';');
+            if ((tuningp.Length < 2) || (tuningp.Length > 3))
+                throw new Exception(" Invalid sat tuning parameters : " + Parameter);
+            Frequency = Int32.Parse(tuningp[0]);
+            Symbolrate = Int32.Parse(tuningp[1]);
+            if (tuningp.Length > 2)
+            {
+                if (tuningp[2] == "H") Polarisation = 1;
+                else if (tuningp[2] == "V") Polarisation = 2;
+                else
+                    throw new Exception(" Invalid sat tuning parameters : " + Parameter);
+            }
+        }
+
+        private static IDD_ModulatorDevice GetModulatorDevice(int DeviceIndex)
+        {
+            IDD_ModulatorDevice[] Device = new IDD_ModulatorDevice[1];
+            IDD_ModulatorDeviceEnum Enum = null;
+            try
+            {
+                DD_ModulatorLibrary.CreateModulatorDeviceEnum(out Enum);
+                DD_ModulatorLibrary.CheckModulatorDeviceVersion(Enum);
+                Enum.Reset();
+                int hr = 0;
+                uint Fetched;
+                int FoundIndex = 0;
+                while (true)
+                {
+                    // Devices are fetched one at a time, and every one before DeviceIndex is
+                    // released, so only the selected device stays referenced.
+                    hr = Enum.Next(1, Device, out Fetched);
+                    // Running out of devices before reaching DeviceIndex is reported as no device
+                    // found.
+                    if ((hr != 0) || (Fetched != 1))
+                    {
+                        throw new Exception("NO Device found");
+                    }
+                    if (FoundIndex == DeviceIndex) break;
+                    ++FoundIndex;
+                    if (Device[0] != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device[0]);
+                    Device[0] = null;
+                }
+            }
+            catch (Exception e)
+            {
+                if (Device[0] != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device[0]);
+                if (Enum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Enum);
+                Console.WriteLine("Card {0} Error: {1}", DeviceIndex, e.Message);
+                // Rethrowing with "throw e" resets the stack trace; Main only prints the message.
+                throw e;
+            }
+            if (Enum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Enum);
+            return Device[0];
+        }
+
+        static IDD_Receiver GetReceiver()
+        {
+            IDD_ReceiverEnum ReceiverEnum;
+            int hr = DD_DVBLibrary.CreateReceiverEnum(out ReceiverEnum);
+            if (hr != 0) throw new Exception("Can't create receiver enum");
+            DD_DVBLibrary.CheckReceiverVersion(ReceiverEnum);
+            IDD_Receiver[] Receiver = new IDD_Receiver[1];
+            while (true)
+            {
+                uint fetched = 0;
+                hr = ReceiverEnum.Next(1, Receiver, out fetched);
+                if (hr != 0 || fetched != 1) throw new Exception("NO Receiver found");
+                uint TunerType = 0;
+                Receiver[0].GetTunerType(out TunerType);
+                // Only a tuner of type 3 is accepted; all others are released and the search goes
+                // on until one matches or the enumeration ends.
+                if (TunerType == 3) break;
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(Receiver[0]);
+            }
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(ReceiverEnum);
+            return Receiver[0];
+        }
+    }
+}
