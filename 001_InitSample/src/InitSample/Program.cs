@@ -87,7 +87,7 @@ namespace InitSample
                 {
                     // Each call fetches one device into Device[0]; a failure or an empty fetch
                     // before reaching DeviceIndex means the card does not exist.
-                    Result = ModulatorEnum.Next(1, Device, out NumDevices);
+                    Result = ModulatorEnum.Next(1, out Device[0], out NumDevices);
                     if ((Result != 0) || (NumDevices != 1)) throw new Exception("NO Device found");
                     if (Index == DeviceIndex) break;
                     Index++;

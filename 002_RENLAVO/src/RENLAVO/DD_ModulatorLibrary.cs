@@ -126,8 +126,8 @@ namespace RENLAVO
     }
 
     /// <summary>
-    /// Enumerator in IEnumXxx style: Next fills up to cDevices entries and reports the count in
-    /// pcFetched.
+    /// Enumerator in IEnumXxx style: Next fetches one device (callers pass cDevices = 1) and
+    /// reports the count in pcFetched.
     /// </summary>
     [ComImport]
     [Guid("52E75674-876D-4727-970F-4DC648DC1A7B")]
@@ -145,6 +145,6 @@ namespace RENLAVO
 
         [PreserveSig]
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Next([In] uint cDevices, [Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] IDD_ModulatorDevice[] ppDevices, [Out] out uint pcFetched);
+        int Next([In] uint cDevices, [Out] out IDD_ModulatorDevice ppDevices, [Out] out uint pcFetched);
     }
 }

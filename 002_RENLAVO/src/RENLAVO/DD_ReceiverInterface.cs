@@ -133,6 +133,15 @@ namespace RENLAVO
 
 
     [ComImport]
+    [Guid("9B9DD61B-B151-4124-9B09-F91623D977F7")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [SuppressUnmanagedCodeSecurity]
+    public interface IDD_CommonInterface
+    {
+    }
+
+
+    [ComImport]
     [Guid("69506A86-4556-40b3-97EE-8430E4338B1C")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [SuppressUnmanagedCodeSecurity]
@@ -147,11 +156,11 @@ namespace RENLAVO
         int Reset();
 
         /// <summary>
-        /// Same fetch pattern as the modulator enumerator; callers pass a one-element array with
+        /// Same fetch pattern as the modulator enumerator; callers fetch one receiver with
         /// cReceivers = 1.
         /// </summary>
         [PreserveSig]
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Next([In] uint cReceivers, [Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 0)] IDD_Receiver[] ppReceivers, [Out] out uint pcFetched);
+        int Next([In] uint cReceivers, [Out] out IDD_Receiver ppReceivers, [Out] out uint pcFetched);
     }
 }

@@ -154,7 +154,7 @@ namespace StreamSample
                 {
                     // Devices are fetched one at a time, and every one before DeviceIndex is
                     // released, so only the selected device stays referenced.
-                    hr = Enum.Next(1, Device, out Fetched);
+                    hr = Enum.Next(1, out Device[0], out Fetched);
                     // Running out of devices before reaching DeviceIndex is reported as no device
                     // found.
                     if ((hr != 0) || (Fetched != 1))
@@ -189,7 +189,7 @@ namespace StreamSample
             while (true)
             {
                 uint fetched = 0;
-                hr = ReceiverEnum.Next(1, Receiver, out fetched);
+                hr = ReceiverEnum.Next(1, out Receiver[0], out fetched);
                 if (hr != 0 || fetched != 1) throw new Exception("NO Receiver found");
                 uint TunerType = 0;
                 Receiver[0].GetTunerType(out TunerType);
