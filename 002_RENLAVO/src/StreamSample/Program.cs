@@ -26,14 +26,15 @@ namespace StreamSample
                 string Parameter3 = (args.Length > 3) ? args[3] : null;
                 string Parameter4 = (args.Length > 4) ? args[4] : null;
                 // With no command only the temperatures are shown; an unknown command prints the
-                // usage. "file" is listed in the usage but has no dispatch branch, so it falls
-                // through to the usage text.
+                // usage.
                 if (command != null)
                 {
                     if (command == "rng")
                         RNGStream(Parameter1, Parameter2, Parameter3);
                     else if (command == "sat")
                         SATStream(Parameter1, Parameter2, Parameter3);
+                    else if (command == "file")
+                        FILEStream(Parameter1, Parameter2, Parameter3, Parameter4);
                     else
                     {
                         Console.WriteLine("rng <i> <QAMxx> [<runtime>]: stream channel <i> with random TS payload");
@@ -89,6 +90,19 @@ namespace StreamSample
             ParseSatParameters(Parameter2, out Frequency, out Symbolrate, out Polarisation);
             IDD_Receiver Receiver = GetReceiver();
             Channel.SatStream(Modulation, Receiver, Frequency, Symbolrate, Polarisation);
+        }
+
+        static void FILEStream(string c, string Parameter1, string Parameter2, string Parameter3)
+        {
+            uint ChannelNum = 1;
+            ParseChannelNum(c, out ChannelNum);
+            ModulatorChannel Channel = new ModulatorChannel(ChannelNum - 1, ModulatorDevice);
+            uint Modulation = 0;
+            ParseModulation(Parameter1, out Modulation);
+            System.IO.FileStream inFile = System.IO.File.OpenRead(Parameter2);
+            // The bitrate is given in bit/s.
+            uint Bitrate = UInt32.Parse(Parameter3);
+            Channel.FileStream(Modulation, Bitrate, inFile);
         }
 
         private static void ParseChannelNum(string c, out uint ChannelNum)
