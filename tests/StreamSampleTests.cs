@@ -45,7 +45,27 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData("3")]
+        [InlineData("2,3")]
+        public void SatRelaysTheTransponderToTheChannel(string Tuners)
+        {
+            using var run = new Run();
+            byte[] Input = run.WriteInput(500 * 188);
+            run.Start(Run.StreamSample, "sat 2 QAM256 11362;27500;V", Input.Length, "DD_RECEIVER_INPUT=" + run.Input, "DD_RECEIVER_TUNERS=" + Tuners);
+            Assert.Contains(" Stream\n", run.Stdout);
+            foreach (string Call in new[] { "GetChannel 1", "ConfigureBuffers 50 35344", "SetModulation 4", "SetInputBitrate 38014705 1000", "EnablePCRAdjust", "Start" })
+                Assert.Contains("DD_ModulatorLibrary: " + Call + "\n", run.Stderr);
+            Assert.Contains("DD_DVBLibrary: DVBS_TuneRequest 11362000000 27500000 2 1\n", run.Stderr);
+            Assert.Equal(Input, run.Bytes);
+        }
+
+        [Theory]
         [InlineData("file 1 QAM16 missing.ts 19000000", "", "ERROR: ")]
+        [InlineData("sat 2 QAM256 11362;27500;V", "", "ERROR: Error getting bitrate")]
+        [InlineData("sat 2 QAM256 11362;27500;X", "", "ERROR: ")]
+        [InlineData("sat 2 QAM256", "", "ERROR: ")]
+        [InlineData("sat 11 QAM256 11362;27500;V", "", "ERROR:  Invalid channel : 11")]
+        [InlineData("sat 2 QAM256 11362;27500;V", "DD_RECEIVER_TUNERS=2", "ERROR: NO Receiver found")]
         public void RefusesWhatItCannotStream(string Arguments, string Settings, string Message)
         {
             using var run = new Run().Start(Run.StreamSample, Arguments, 0, Settings.Split(' ', StringSplitOptions.RemoveEmptyEntries));
