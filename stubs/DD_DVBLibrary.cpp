@@ -98,23 +98,10 @@ namespace
         FILE* Input;
     };
 
-    class ReceiverEnum final : public Object<ReceiverEnum>
+    class ReceiverEnum final : public Enumerator<ReceiverEnum>
     {
     public:
-        ReceiverEnum() : Object(IID_IDD_ReceiverEnum), Position(0) {}
-
-        virtual HRESULT CheckVersion(uint32_t Version)
-        {
-            Log("CheckVersion %u", Version);
-            return (Version == 4) ? S_OK : E_FAIL;
-        }
-
-        virtual HRESULT Reset()
-        {
-            Log("Reset");
-            Position = 0;
-            return S_OK;
-        }
+        ReceiverEnum() : Enumerator(IID_IDD_ReceiverEnum, 4) {}
 
         virtual HRESULT Next(uint32_t Count, Receiver** ppReceiver, uint32_t* pFetched)
         {
@@ -137,9 +124,6 @@ namespace
             *pFetched = 1;
             return S_OK;
         }
-
-    private:
-        uint32_t Position;
     };
 }
 

@@ -148,23 +148,10 @@ namespace
         }
     };
 
-    class ModulatorDeviceEnum final : public Object<ModulatorDeviceEnum>
+    class ModulatorDeviceEnum final : public Enumerator<ModulatorDeviceEnum>
     {
     public:
-        ModulatorDeviceEnum() : Object(IID_IDD_ModulatorDeviceEnum), Position(0) {}
-
-        virtual HRESULT CheckVersion(uint32_t Version)
-        {
-            Log("CheckVersion %u", Version);
-            return (Version == 18) ? S_OK : E_FAIL;
-        }
-
-        virtual HRESULT Reset()
-        {
-            Log("Reset");
-            Position = 0;
-            return S_OK;
-        }
+        ModulatorDeviceEnum() : Enumerator(IID_IDD_ModulatorDeviceEnum, 18) {}
 
         virtual HRESULT Next(uint32_t Count, ModulatorDevice** ppDevice, uint32_t* pFetched)
         {
@@ -181,9 +168,6 @@ namespace
             *pFetched = 1;
             return S_OK;
         }
-
-    private:
-        uint32_t Position;
     };
 }
 

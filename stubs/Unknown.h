@@ -1,5 +1,6 @@
 // Shared by the stand-ins in this folder: the COM basics that their objects need (GUID,
-// HRESULT codes, reference-counted IUnknown slots) and the one-line call log on stderr.
+// HRESULT codes, reference-counted IUnknown slots, the enumerators' first slots) and the
+// one-line call log on stderr.
 // Each stand-in defines LIBRARY_NAME, the prefix of its log lines, before including it.
 #include <atomic>
 #include <cstdarg>
@@ -74,5 +75,31 @@ namespace
     private:
         const GUID& Iid;
         std::atomic<uint32_t> References;
+    };
+
+    // The first slots of both enumerators; T declares Next after them and counts Position.
+    template <class T> class Enumerator : public Object<T>
+    {
+    public:
+        Enumerator(const GUID& Iid, uint32_t Version) : Object<T>(Iid), Position(0), Version(Version) {}
+
+        virtual HRESULT CheckVersion(uint32_t Requested)
+        {
+            Log("CheckVersion %u", Requested);
+            return (Requested == Version) ? S_OK : E_FAIL;
+        }
+
+        virtual HRESULT Reset()
+        {
+            Log("Reset");
+            Position = 0;
+            return S_OK;
+        }
+
+    protected:
+        uint32_t Position;
+
+    private:
+        uint32_t Version;
     };
 }
