@@ -37,7 +37,7 @@ namespace Tests
         public void FileIsSentOverAndOverAtTheAskedBitrate()
         {
             using var run = new Run();
-            byte[] Input = run.WriteInput(100 * 188);
+            byte[] Input = run.WriteInput(200 * 188);
             run.Start(Run.StreamSample, $"file 1 QAM16 {run.Input} 19000000", 2 * Input.Length);
             Assert.Contains("DD_ModulatorLibrary: SetModulation 0\n", run.Stderr);
             Assert.Contains("DD_ModulatorLibrary: SetRateIncrement 4244744\n", run.Stderr);

@@ -97,12 +97,12 @@ namespace StreamSample
             while (true)
             {
                 int read = inFile.Read(Data, 0, Data.Length);
-                // A short read means end of file: rewind and read again so the file loops. An
-                // empty file yields a zero-length PutData.
+                // A short read means end of file: rewind and fill the rest of the buffer from the
+                // start so the file loops with its tail kept. An empty file yields a zero-length PutData.
                 if (read < Data.Length)
                 {
                     inFile.Seek(0, SeekOrigin.Begin);
-                    read = inFile.Read(Data, 0, Data.Length);
+                    read += inFile.Read(Data, read, Data.Length - read);
                 }
                 hr = Channel.PutData(Data, (uint)read);
                 if (hr != 0)
