@@ -113,16 +113,7 @@ namespace
                 Tuners = strchr(Tuners, ',');
                 if (Tuners != nullptr) Tuners++;
             }
-            if (Tuners == nullptr)
-            {
-                *ppReceiver = nullptr;
-                *pFetched = 0;
-                return S_FALSE;
-            }
-            Position++;
-            *ppReceiver = new Receiver(strtoul(Tuners, nullptr, 10));
-            *pFetched = 1;
-            return S_OK;
+            return Fetch((Tuners != nullptr) ? new Receiver(strtoul(Tuners, nullptr, 10)) : nullptr, ppReceiver, pFetched);
         }
     };
 }

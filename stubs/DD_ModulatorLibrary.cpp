@@ -157,16 +157,8 @@ namespace
         {
             Log("Next %u", Count);
             const char* Cards = getenv("DD_MODULATOR_CARDS");
-            if (Position >= ((Cards != nullptr) ? strtoul(Cards, nullptr, 10) : 1))
-            {
-                *ppDevice = nullptr;
-                *pFetched = 0;
-                return S_FALSE;
-            }
-            Position++;
-            *ppDevice = new ModulatorDevice();
-            *pFetched = 1;
-            return S_OK;
+            bool More = Position < ((Cards != nullptr) ? strtoul(Cards, nullptr, 10) : 1);
+            return Fetch(More ? new ModulatorDevice() : nullptr, ppDevice, pFetched);
         }
     };
 }

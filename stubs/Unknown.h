@@ -77,7 +77,8 @@ namespace
         std::atomic<uint32_t> References;
     };
 
-    // The first slots of both enumerators; T declares Next after them and counts Position.
+    // The first slots of both enumerators; T declares Next after them and hands its entries
+    // out through Fetch.
     template <class T> class Enumerator : public Object<T>
     {
     public:
@@ -98,6 +99,16 @@ namespace
 
     protected:
         uint32_t Position;
+
+        // Hands pItem out as the next entry, or reports the end of the list when it is null.
+        template <class Item> HRESULT Fetch(Item* pItem, Item** ppItem, uint32_t* pFetched)
+        {
+            *ppItem = pItem;
+            *pFetched = (pItem != nullptr) ? 1 : 0;
+            if (pItem == nullptr) return S_FALSE;
+            Position++;
+            return S_OK;
+        }
 
     private:
         uint32_t Version;
