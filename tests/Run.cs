@@ -7,8 +7,8 @@ namespace Tests
     class Run : IDisposable
     {
         static readonly string Root = FindRoot();
-        public static readonly string InitSample = Path.Combine(Root, "001_InitSample/src/InitSample/bin/Debug/net48/InitSample.exe");
-        public static readonly string StreamSample = Path.Combine(Root, "002_RENLAVO/src/StreamSample/bin/Debug/net48/StreamSample.exe");
+        public static readonly string InitSample = Path.Combine(Root, "InitSample/src/InitSample/bin/Debug/net48/InitSample.exe");
+        public static readonly string StreamSample = Path.Combine(Root, "StreamSample/src/StreamSample/bin/Debug/net48/StreamSample.exe");
 
         readonly string Folder = Directory.CreateTempSubdirectory().FullName;
         public string Output => Path.Combine(Folder, "output.ts");
