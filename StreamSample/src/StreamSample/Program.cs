@@ -53,20 +53,20 @@ namespace StreamSample
             }
         }
 
-        static void RNGStream(string c, string Parameter1, string Parameter2)
+        static void RNGStream(string ChannelParameter, string ModulationParameter, string RunTimeParameter)
         {
             uint ChannelNum = 1;
-            if (c != null) ChannelNum = UInt32.Parse(c);
+            if (ChannelParameter != null) ChannelNum = UInt32.Parse(ChannelParameter);
             // Channels are numbered 1 to 10 on the command line and passed on 0-based;
             // out-of-range values return silently here, unlike ParseChannelNum, which throws.
             if ((ChannelNum < 1) || (ChannelNum > 10)) return;
             int RunTime = 0;
-            if (Parameter2 != null) RunTime = Int32.Parse(Parameter2);
+            if (RunTimeParameter != null) RunTime = Int32.Parse(RunTimeParameter);
             ModulatorChannel Channel = new ModulatorChannel(ChannelNum - 1, ModulatorDevice);
             uint Modulation = 0;
             // An unknown or missing modulation string keeps 0 (QAM16) instead of failing.
-            if (Parameter1 != null)
-                switch (Parameter1)
+            if (ModulationParameter != null)
+                switch (ModulationParameter)
                 {
                     case "QAM16": Modulation = 0; break;
                     case "QAM32": Modulation = 1; break;
@@ -77,47 +77,47 @@ namespace StreamSample
             Channel.RNGStream(Modulation, RunTime);
         }
 
-        static void SATStream(string c, string Parameter1, string Parameter2)
+        static void SATStream(string ChannelParameter, string ModulationParameter, string TuneParameter)
         {
             uint ChannelNum = 1;
             // Throws on a missing or non-numeric channel as well as outside 1 to 10, so the
             // initial value of 1 is never used.
-            ParseChannelNum(c, out ChannelNum);
+            ParseChannelNum(ChannelParameter, out ChannelNum);
 			ModulatorChannel Channel = new ModulatorChannel(ChannelNum - 1, ModulatorDevice);
             uint Modulation = 0;
-            ParseModulation(Parameter1, out Modulation);
+            ParseModulation(ModulationParameter, out Modulation);
             int Frequency, Symbolrate, Polarisation;
-            ParseSatParameters(Parameter2, out Frequency, out Symbolrate, out Polarisation);
+            ParseSatParameters(TuneParameter, out Frequency, out Symbolrate, out Polarisation);
             IDD_Receiver Receiver = GetReceiver();
             Channel.SatStream(Modulation, Receiver, Frequency, Symbolrate, Polarisation);
         }
 
-        static void FILEStream(string c, string Parameter1, string Parameter2, string Parameter3)
+        static void FILEStream(string ChannelParameter, string ModulationParameter, string FileParameter, string BitrateParameter)
         {
             uint ChannelNum = 1;
-            ParseChannelNum(c, out ChannelNum);
+            ParseChannelNum(ChannelParameter, out ChannelNum);
             ModulatorChannel Channel = new ModulatorChannel(ChannelNum - 1, ModulatorDevice);
             uint Modulation = 0;
-            ParseModulation(Parameter1, out Modulation);
-            System.IO.FileStream inFile = System.IO.File.OpenRead(Parameter2);
+            ParseModulation(ModulationParameter, out Modulation);
+            System.IO.FileStream inFile = System.IO.File.OpenRead(FileParameter);
             // The bitrate is given in bit/s.
-            uint Bitrate = UInt32.Parse(Parameter3);
+            uint Bitrate = UInt32.Parse(BitrateParameter);
             Channel.FileStream(Modulation, Bitrate, inFile);
         }
 
-        private static void ParseChannelNum(string c, out uint ChannelNum)
+        private static void ParseChannelNum(string Parameter, out uint ChannelNum)
         {
-            ChannelNum = UInt32.Parse(c);
+            ChannelNum = UInt32.Parse(Parameter);
             if ((ChannelNum < 1) || (ChannelNum > 10))
             {
-                throw new Exception(" Invalid channel : " + c);
+                throw new Exception(" Invalid channel : " + Parameter);
             }
         }
 
-        private static void ParseModulation(string m, out uint Modulation)
+        private static void ParseModulation(string Parameter, out uint Modulation)
         {
             Modulation = 0;
-            switch (m)
+            switch (Parameter)
             {
                 case "QAM16": Modulation = 0; break;
                 case "QAM32": Modulation = 1; break;
@@ -125,7 +125,7 @@ namespace StreamSample
                 case "QAM128": Modulation = 3; break;
                 case "QAM256": Modulation = 4; break;
                 default:
-                    throw new Exception(" Invalid modulation : " + m);
+                    throw new Exception(" Invalid modulation : " + Parameter);
             }
         }
 
@@ -138,15 +138,15 @@ namespace StreamSample
             Polarisation = 1;
             // Throws NullReferenceException when the tune argument is absent; Main reports it as
             // an error.
-            string[] tuningp = Parameter.Split(';');
-            if ((tuningp.Length < 2) || (tuningp.Length > 3))
+            string[] tuningParameters = Parameter.Split(';');
+            if ((tuningParameters.Length < 2) || (tuningParameters.Length > 3))
                 throw new Exception(" Invalid sat tuning parameters : " + Parameter);
-            Frequency = Int32.Parse(tuningp[0]);
-            Symbolrate = Int32.Parse(tuningp[1]);
-            if (tuningp.Length > 2)
+            Frequency = Int32.Parse(tuningParameters[0]);
+            Symbolrate = Int32.Parse(tuningParameters[1]);
+            if (tuningParameters.Length > 2)
             {
-                if (tuningp[2] == "H") Polarisation = 1;
-                else if (tuningp[2] == "V") Polarisation = 2;
+                if (tuningParameters[2] == "H") Polarisation = 1;
+                else if (tuningParameters[2] == "V") Polarisation = 2;
                 else
                     throw new Exception(" Invalid sat tuning parameters : " + Parameter);
             }
@@ -155,12 +155,12 @@ namespace StreamSample
         private static IDD_ModulatorDevice GetModulatorDevice(int DeviceIndex)
         {
             IDD_ModulatorDevice[] Device = new IDD_ModulatorDevice[1];
-            IDD_ModulatorDeviceEnum Enum = null;
+            IDD_ModulatorDeviceEnum ModulatorEnum = null;
             try
             {
-                DD_ModulatorLibrary.CreateModulatorDeviceEnum(out Enum);
-                DD_ModulatorLibrary.CheckModulatorDeviceVersion(Enum);
-                Enum.Reset();
+                DD_ModulatorLibrary.CreateModulatorDeviceEnum(out ModulatorEnum);
+                DD_ModulatorLibrary.CheckModulatorDeviceVersion(ModulatorEnum);
+                ModulatorEnum.Reset();
                 int hr = 0;
                 uint Fetched;
                 int FoundIndex = 0;
@@ -168,7 +168,7 @@ namespace StreamSample
                 {
                     // Devices are fetched one at a time, and every one before DeviceIndex is
                     // released, so only the selected device stays referenced.
-                    hr = Enum.Next(1, out Device[0], out Fetched);
+                    hr = ModulatorEnum.Next(1, out Device[0], out Fetched);
                     // Running out of devices before reaching DeviceIndex is reported as no device
                     // found.
                     if ((hr != 0) || (Fetched != 1))
@@ -184,12 +184,12 @@ namespace StreamSample
             catch (Exception e)
             {
                 if (Device[0] != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device[0]);
-                if (Enum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Enum);
+                if (ModulatorEnum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ModulatorEnum);
                 Console.WriteLine("Card {0} Error: {1}", DeviceIndex, e.Message);
                 // Rethrowing with "throw e" resets the stack trace; Main only prints the message.
                 throw e;
             }
-            if (Enum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Enum);
+            if (ModulatorEnum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ModulatorEnum);
             return Device[0];
         }
 
