@@ -71,7 +71,7 @@ namespace InitSample
 
         private static IDD_ModulatorDevice GetModulatorDevice(int DeviceIndex)
         {
-            IDD_ModulatorDevice[] Device = { null };
+            IDD_ModulatorDevice Device = null;
             IDD_ModulatorDeviceEnum ModulatorEnum = null;
 
             try
@@ -85,21 +85,21 @@ namespace InitSample
                 int Index = 0;
                 while (true)
                 {
-                    // Each call fetches one device into Device[0]; a failure or an empty fetch
+                    // Each call fetches one device into Device; a failure or an empty fetch
                     // before reaching DeviceIndex means the card does not exist.
-                    Result = ModulatorEnum.Next(1, out Device[0], out NumDevices);
+                    Result = ModulatorEnum.Next(1, out Device, out NumDevices);
                     if ((Result != 0) || (NumDevices != 1)) throw new Exception("NO Device found");
                     if (Index == DeviceIndex) break;
                     Index++;
                     // Devices skipped on the way to DeviceIndex are released here, so only the
                     // chosen one stays referenced.
-                    if (Device[0] != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device[0]);
-                    Device[0] = null;
+                    if (Device != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device);
+                    Device = null;
                 }
             }
             catch (Exception ex)
             {
-                if (Device[0] != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device[0]);
+                if (Device != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device);
                 if (ModulatorEnum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ModulatorEnum);
                 Console.WriteLine("Card {0} Error: {1}", DeviceIndex, ex.Message);
                 // Rethrowing with "throw ex" resets the stack trace to this line.
@@ -109,7 +109,7 @@ namespace InitSample
             // Only the enumerator is released; the returned device stays owned by the caller.
             if (ModulatorEnum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ModulatorEnum);
 
-            return Device[0];
+            return Device;
         }
     }
 }

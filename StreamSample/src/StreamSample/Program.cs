@@ -154,7 +154,7 @@ namespace StreamSample
 
         private static IDD_ModulatorDevice GetModulatorDevice(int DeviceIndex)
         {
-            IDD_ModulatorDevice[] Device = new IDD_ModulatorDevice[1];
+            IDD_ModulatorDevice Device = null;
             IDD_ModulatorDeviceEnum ModulatorEnum = null;
             try
             {
@@ -168,7 +168,7 @@ namespace StreamSample
                 {
                     // Devices are fetched one at a time, and every one before DeviceIndex is
                     // released, so only the selected device stays referenced.
-                    hr = ModulatorEnum.Next(1, out Device[0], out Fetched);
+                    hr = ModulatorEnum.Next(1, out Device, out Fetched);
                     // Running out of devices before reaching DeviceIndex is reported as no device
                     // found.
                     if ((hr != 0) || (Fetched != 1))
@@ -177,20 +177,20 @@ namespace StreamSample
                     }
                     if (FoundIndex == DeviceIndex) break;
                     ++FoundIndex;
-                    if (Device[0] != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device[0]);
-                    Device[0] = null;
+                    if (Device != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device);
+                    Device = null;
                 }
             }
             catch (Exception e)
             {
-                if (Device[0] != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device[0]);
+                if (Device != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(Device);
                 if (ModulatorEnum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ModulatorEnum);
                 Console.WriteLine("Card {0} Error: {1}", DeviceIndex, e.Message);
                 // Rethrowing with "throw e" resets the stack trace; Main only prints the message.
                 throw e;
             }
             if (ModulatorEnum != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(ModulatorEnum);
-            return Device[0];
+            return Device;
         }
 
         static IDD_Receiver GetReceiver()
@@ -199,21 +199,21 @@ namespace StreamSample
             int hr = DD_DVBLibrary.CreateReceiverEnum(out ReceiverEnum);
             if (hr != 0) throw new Exception("Can't create receiver enum");
             DD_DVBLibrary.CheckReceiverVersion(ReceiverEnum);
-            IDD_Receiver[] Receiver = new IDD_Receiver[1];
+            IDD_Receiver Receiver;
             while (true)
             {
                 uint fetched = 0;
-                hr = ReceiverEnum.Next(1, out Receiver[0], out fetched);
+                hr = ReceiverEnum.Next(1, out Receiver, out fetched);
                 if (hr != 0 || fetched != 1) throw new Exception("NO Receiver found");
                 uint TunerType = 0;
-                Receiver[0].GetTunerType(out TunerType);
+                Receiver.GetTunerType(out TunerType);
                 // Only a tuner of type 3 is accepted; all others are released and the search goes
                 // on until one matches or the enumeration ends.
                 if (TunerType == 3) break;
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(Receiver[0]);
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(Receiver);
             }
             System.Runtime.InteropServices.Marshal.ReleaseComObject(ReceiverEnum);
-            return Receiver[0];
+            return Receiver;
         }
     }
 }
