@@ -29,8 +29,7 @@ namespace StreamSample
 			int[] ContinuityCounters = new int[13];
 			int[] NumberOfPackets = new int[13];
 			int Pid = 0;
-            DateTime StartTime = DateTime.Now;
-            long StartTicks = StartTime.Ticks;
+            long StartTicks = DateTime.Now.Ticks;
             int hr = Channel.Start();
 			if (hr != 0) throw new Exception("Can't start modulator channel");
 			Console.WriteLine(" PutData");
@@ -59,10 +58,10 @@ namespace StreamSample
                     Console.WriteLine(" PutData hr = {0:X8}", hr);
                 if (RunTime > 0)
                 {
-                    // Ticks are 100 ns, so dividing by 10,000,000 gives whole seconds; the loop
+                    // Dividing the ticks by TimeSpan.TicksPerSecond gives whole seconds; the loop
                     // stops once more than RunTime seconds have passed, and RunTime of 0 or less
                     // runs forever.
-                    int Elapsed = (int)((DateTime.Now.Ticks - StartTicks) / 10000000);
+                    int Elapsed = (int)((DateTime.Now.Ticks - StartTicks) / TimeSpan.TicksPerSecond);
                     if (Elapsed > RunTime)
                         break;
                 }
@@ -72,8 +71,6 @@ namespace StreamSample
 
         public void FileStream(uint Modulation, uint Bitrate, FileStream inFile)
         {
-            RandomNumberGenerator rng = RandomNumberGenerator.Create();
-
             Channel.SetModulation(Modulation);
             double requestedBitrate = Bitrate;
             // Maximum payload rate at 6.9 MSym/s: 188/204 removes the Reed-Solomon overhead and
@@ -82,14 +79,12 @@ namespace StreamSample
             double maxBitrate = 6900000.0 * 188 / 204 * (Modulation + 4);
             if ((requestedBitrate > 0) && (requestedBitrate < maxBitrate))
             {
-                double rateIncrement;
-                double reduction;
-                rateIncrement = 16777216;
+                double fullScale = 16777216;
                 // Value scaled to 2^24: asking for half the maximum gives 16777216 × 0.5 =
                 // 8388608. Rates of 0 or at or above the maximum leave the rate increment
                 // untouched.
-                reduction = (uint)(rateIncrement * (1 - requestedBitrate / maxBitrate));
-                Channel.SetRateIncrement((uint)reduction);
+                uint reduction = (uint)(fullScale * (1 - requestedBitrate / maxBitrate));
+                Channel.SetRateIncrement(reduction);
             }
             int hr = Channel.Start();
             if (hr != 0) throw new Exception("Can't start modulator channel");
